@@ -1,4 +1,6 @@
 using System;
+using System.Drawing;
+using System.Drawing.Printing;
 using System.IO;
 using NPOI.HSSF.UserModel;
 using NPOI.SS.UserModel;
@@ -7,7 +9,7 @@ namespace WPFExcelReport
 {
     /// <summary>
     /// The document's workbook helper: opens the template, fills one sheet cell by cell (rows and
-    /// columns count from 1, as Excel's cells do), saves and closes it. NPOI does the
+    /// columns count from 1, as Excel's cells do), prints, saves and closes it. NPOI does the
     /// workbook work.
     /// </summary>
     public class ExcelAgent
@@ -56,6 +58,52 @@ namespace WPFExcelReport
             {
                 GetRow(row).ZeroHeight = true;
             }
+        }
+
+        /// <summary>
+        /// Prints the filled sheet on the default printer: each visible row's cell texts at their
+        /// column positions, with a new page when one is full.
+        /// </summary>
+        public void PrintOut(string jobName, int copies, bool preview)
+        {
+            PrintDocument document = new PrintDocument();
+            document.DocumentName = jobName;
+            document.PrinterSettings.Copies = (short)copies;
+            Font font = new Font(System.Drawing.FontFamily.GenericSansSerif, 8);
+            int columns = 1;
+            foreach (IRow sheetRow in m_Sheet)
+            {
+                columns = Math.Max(columns, sheetRow.LastCellNum);
+            }
+            int row = 0;
+            document.PrintPage += (sender, e) =>
+            {
+                // The margins are in hundredths of an inch; the page is drawn in points.
+                e.Graphics.PageUnit = GraphicsUnit.Point;
+                RectangleF bounds = new RectangleF(e.MarginBounds.X * 0.72f, e.MarginBounds.Y * 0.72f,
+                    e.MarginBounds.Width * 0.72f, e.MarginBounds.Height * 0.72f);
+                float lineHeight = font.GetHeight(e.Graphics);
+                float y = bounds.Top;
+                for (; row <= m_Sheet.LastRowNum && y + lineHeight <= bounds.Bottom; row++)
+                {
+                    IRow sheetRow = m_Sheet.GetRow(row);
+                    if (sheetRow != null && sheetRow.ZeroHeight)
+                    {
+                        continue;
+                    }
+                    if (sheetRow != null)
+                    {
+                        foreach (ICell cell in sheetRow)
+                        {
+                            e.Graphics.DrawString(cell.ToString(), font, Brushes.Black,
+                                bounds.Left + cell.ColumnIndex * bounds.Width / columns, y);
+                        }
+                    }
+                    y += lineHeight;
+                }
+                e.HasMorePages = row <= m_Sheet.LastRowNum;
+            };
+            document.Print();
         }
 
         /// <summary>
