@@ -60,6 +60,7 @@ namespace WPFExcelReport
         }
         private void InitDataBinding()
         {
+            setUI = new DataSet();
             setUI.Tables.Add("VKPOS");
             setUI.Tables.Add("VVTLIEF");
             setUI.Tables.Add("COLOR");
@@ -245,6 +246,9 @@ namespace WPFExcelReport
             dwWBBST["WBBALIEFSCH"] = dwVVLIEFSCH["VVTLIEFSCH"];
 
             DataSet dsSource = new DataSet();
+            listVV06 = new ArrayList();
+            ListColor = new ArrayList();
+            listBatchNo = new ArrayList();
             // GetWBBST fills the three lists by reference; the summary text below is built from
             // them.
             dsSource = m_Data.GetWBBST(ref listVV06,ref ListColor,ref listBatchNo, dwWBBST);

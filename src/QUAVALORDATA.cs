@@ -74,9 +74,6 @@ namespace WPFExcelReport
                     #region
                     string columnName = "WBBTAX";
                     string columnValue = "";
-                    string columnValue1 = "";
-                    string columnValue2 = "";
-                    string columnValue3 = "";
                     foreach (DataRow dr in ds.Tables[strIdentify].Rows)
                     {
                         columnName = "WBBFARBE";
@@ -93,13 +90,9 @@ namespace WPFExcelReport
 
                         columnName = "WBBALIEFSCH";
                         columnValue = dr[columnName].ToString().Trim();
-                        // Duplicates are found by substring search in a ";"-joined string, so a
-                        // value that is the tail of a longer one already seen, or contains ";",
-                        // can be left out.
-                        if (columnValue1.Contains(columnValue + ";") == false)
+                        if (listVV06.Contains(columnValue) == false)
                         {
                             listVV06.Add(columnValue);
-                            columnValue1 += columnValue + ";";
                         }
 
                         columnName = "WBBDPART";
@@ -107,10 +100,9 @@ namespace WPFExcelReport
                         value = Encoding.GetEncoding("gb2312").GetString(b);
                         dr[columnName] = value;
                         columnValue = dr[columnName].ToString();
-                        if (columnValue2.Contains(columnValue + ";") == false)
+                        if (listBatchNo.Contains(columnValue) == false)
                         {
                             listBatchNo.Add(columnValue);
-                            columnValue2 += columnValue + ";";
                         }
 
 
@@ -119,10 +111,9 @@ namespace WPFExcelReport
                         value = Encoding.GetEncoding("gb2312").GetString(b);
                         dr[columnName] = value;
                         columnValue = dr[columnName].ToString();
-                        if (columnValue3.Contains(columnValue + ";") == false)
+                        if (ListColor.Contains(columnValue) == false)
                         {
                             ListColor.Add(columnValue);
-                            columnValue3 += columnValue + ";";
                         }
 
 

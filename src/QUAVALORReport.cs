@@ -54,9 +54,8 @@ namespace WPFExcelReport
             strCompany = dicParamater["Company"].ToString().Trim();
             strExcelFile = dicParamater["ExcelFile"].ToString().Trim();
 
-            // Built from DateTime.Now three times, so a run that crosses midnight can mix parts of
-            // two dates.
-            DateCurrent = System.DateTime.Now.Year.ToString() + "年" + System.DateTime.Now.Month.ToString() + "月" + System.DateTime.Now.Day.ToString() + "日";
+            System.DateTime now = System.DateTime.Now;
+            DateCurrent = now.Year.ToString() + "年" + now.Month.ToString() + "月" + now.Day.ToString() + "日";
         }
 
         /// <summary>
