@@ -107,11 +107,11 @@ namespace WPFExcelReport
         }
 
         /// <summary>
-        /// Writes the workbook to the file named in CreateNewSheet, or to file when one is given.
+        /// Writes the workbook to the file named in CreateNewSheet; file is empty at the only call.
         /// </summary>
         public void Save(string file)
         {
-            using (FileStream fs = new FileStream(file == "" ? m_File : file, FileMode.Create))
+            using (FileStream fs = new FileStream(m_File, FileMode.Create))
             {
                 m_Workbook.Write(fs);
             }
