@@ -178,7 +178,7 @@ namespace WPFExcelReport
                             e = dr["WBBSSTKLG"].ToString().Trim();
                             // WBBSSTKLG is already rounded to one decimal by the query;
                             // Convert.ToDecimal throws on an empty or non-numeric value, and the
-                            // outer catch then stops the whole sheet.
+                            // outer catch then stops the whole sheet before it is saved.
                             w =  System.Math.Round(System.Convert.ToDecimal(e), 1);
 
                             g++;
@@ -225,9 +225,10 @@ namespace WPFExcelReport
             }
             catch(Exception ex)
             {
-                // Any failure while filling only logs; the caller goes on to save whatever was
-                // written.
+                // A failure while filling is logged and passed on, so the caller saves no
+                // half-filled sheet.
                 Tracer.Error(ex.StackTrace, ex);
+                throw;
             }
 
         }

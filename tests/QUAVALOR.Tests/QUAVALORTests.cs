@@ -41,7 +41,7 @@ namespace QUAVALOR.Tests
         }
 
         /// <summary>What GenerateReport does with the selected delivery note.</summary>
-        private static DataSet GenerateReport(string PrintType)
+        private static DataSet GenerateReport(string PrintType, Action<DataSet> edit = null)
         {
             ArrayList listVV06 = new ArrayList(), ListColor = new ArrayList(), listBatchNo = new ArrayList();
             DataSet dsSource = NewData().BuildData(ref listVV06, ref ListColor, ref listBatchNo, KeyRow("L00001"));
@@ -64,6 +64,7 @@ namespace QUAVALOR.Tests
             m_rpt.dsSource = dsSource;
             m_rpt.PrintType = PrintType;
             m_rpt.exAgent = m_DataX.exAgent;
+            edit?.Invoke(dsSource);
             File.Delete(SheetFile);
             m_rpt.GetQUAVALORReport("EXCEL");
             return dsSource;
@@ -178,6 +179,10 @@ namespace QUAVALOR.Tests
             Assert.False(sheet.GetRow(49)?.ZeroHeight ?? false);
             Assert.True(sheet.GetRow(50).ZeroHeight);
             Assert.True(sheet.GetRow(499).ZeroHeight);
+
+            // A piece without a length stops the sheet, and the half-filled workbook isn't saved.
+            Assert.ThrowsAny<Exception>(() => GenerateReport("JustExcel", ds => ds.Tables["WBBST"].Rows[12]["WBBSSTKLG"] = DBNull.Value));
+            Assert.False(File.Exists(SheetFile));
         }
 
         [Fact]
