@@ -124,16 +124,16 @@ namespace WPFExcelReport
                                 if (g == h)
                                 {
                                     newLindex = 5;
-                                    exAgent.SetCellValue(m - 5, 5, (object)Customer, false);
-                                    exAgent.SetCellValue(m - 5, 19, (object)DateCurrent, false);
-                                    exAgent.SetCellValue(m - 4, 5, (object)Address, false);
-                                    exAgent.SetCellValue(m - 7, 22, (object)VKAUFNum, false);
-                                    exAgent.SetCellValue(m - 6, 22, (object)WBBALIEFSCH, false);
+                                    exAgent.SetCellValue(m - 5, 5, Customer, false);
+                                    exAgent.SetCellValue(m - 5, 19, DateCurrent, false);
+                                    exAgent.SetCellValue(m - 4, 5, Address, false);
+                                    exAgent.SetCellValue(m - 7, 22, VKAUFNum, false);
+                                    exAgent.SetCellValue(m - 6, 22, WBBALIEFSCH, false);
                                 }
 
-                                exAgent.SetCellValue(m - 3, newLindex, (object)temp, false);
-                                exAgent.SetCellValue(m - 1, newLindex, (object)color, false);
-                                exAgent.SetCellValue(m - 2, newLindex, (object)batchNo, false);
+                                exAgent.SetCellValue(m - 3, newLindex, temp, false);
+                                exAgent.SetCellValue(m - 1, newLindex, color, false);
+                                exAgent.SetCellValue(m - 2, newLindex, batchNo, false);
                             }
 
                             // A new pair that starts while the third or fourth group is in use
@@ -148,14 +148,14 @@ namespace WPFExcelReport
                                 i = 2;
                                 newLindex = 5;
                                 m = j * l + h;
-                                exAgent.SetCellValue(m - 5, 5, (object)Customer, false);
-                                exAgent.SetCellValue(m - 5, 19, (object)DateCurrent, false);
-                                exAgent.SetCellValue(m - 4, 5, (object)Address, false);
-                                exAgent.SetCellValue(m - 7, 22, (object)VKAUFNum, false);
-                                exAgent.SetCellValue(m - 6, 22, (object)WBBALIEFSCH, false);
-                                exAgent.SetCellValue(m - 3, newLindex, (object)temp, false);
-                                exAgent.SetCellValue(m - 1, newLindex, (object)color, false);
-                                exAgent.SetCellValue(m - 2, newLindex, (object)batchNo, false);
+                                exAgent.SetCellValue(m - 5, 5, Customer, false);
+                                exAgent.SetCellValue(m - 5, 19, DateCurrent, false);
+                                exAgent.SetCellValue(m - 4, 5, Address, false);
+                                exAgent.SetCellValue(m - 7, 22, VKAUFNum, false);
+                                exAgent.SetCellValue(m - 6, 22, WBBALIEFSCH, false);
+                                exAgent.SetCellValue(m - 3, newLindex, temp, false);
+                                exAgent.SetCellValue(m - 1, newLindex, color, false);
+                                exAgent.SetCellValue(m - 2, newLindex, batchNo, false);
                             }
                             // A new pair in the first or second group moves to group 2 at column
                             // 12, in the same block and on the same rows.
@@ -168,9 +168,9 @@ namespace WPFExcelReport
                                 newLindex = 12;
 
                                 m = j * l + h;
-                                exAgent.SetCellValue(m - 3, newLindex, (object)temp, false);
-                                exAgent.SetCellValue(m - 1, newLindex, (object)color, false);
-                                exAgent.SetCellValue(m - 2, newLindex, (object)batchNo, false);
+                                exAgent.SetCellValue(m - 3, newLindex, temp, false);
+                                exAgent.SetCellValue(m - 1, newLindex, color, false);
+                                exAgent.SetCellValue(m - 2, newLindex, batchNo, false);
                             }
 
 
@@ -199,21 +199,21 @@ namespace WPFExcelReport
                                     newLindex = 5;
                                     m = j * l + h;
 
-                                    exAgent.SetCellValue(m - 5, 5, (object)Customer, false);
-                                    exAgent.SetCellValue(m - 5, 19, (object)DateCurrent, false);
-                                    exAgent.SetCellValue(m - 4, 5, (object)Address, false);
-                                    exAgent.SetCellValue(m - 7, 22, (object)VKAUFNum, false);
-                                    exAgent.SetCellValue(m - 6, 22, (object)WBBALIEFSCH, false);
-                                    exAgent.SetCellValue(m - 3, newLindex, (object)temp, false);
-                                    exAgent.SetCellValue(m - 1, newLindex, (object)color, false);
-                                    exAgent.SetCellValue(m - 2, newLindex, (object)batchNo, false);
+                                    exAgent.SetCellValue(m - 5, 5, Customer, false);
+                                    exAgent.SetCellValue(m - 5, 19, DateCurrent, false);
+                                    exAgent.SetCellValue(m - 4, 5, Address, false);
+                                    exAgent.SetCellValue(m - 7, 22, VKAUFNum, false);
+                                    exAgent.SetCellValue(m - 6, 22, WBBALIEFSCH, false);
+                                    exAgent.SetCellValue(m - 3, newLindex, temp, false);
+                                    exAgent.SetCellValue(m - 1, newLindex, color, false);
+                                    exAgent.SetCellValue(m - 2, newLindex, batchNo, false);
                                 }
                             }
                             //插入表身数据
-                            exAgent.SetCellValue(g, i, (object)d, false);
+                            exAgent.SetCellValue(g, i, d, false);
                             // The length goes three columns right of the piece number in the same
                             // group.
-                            exAgent.SetCellValue(g, i + 3, (object)w, false);
+                            exAgent.SetCellValue(g, i + 3, w, false);
                         }
 
                         isNewPage = true;
