@@ -66,26 +66,26 @@ namespace WPFExcelReport
         {
             try
             {
-                string d = "";
-                string e = "";
+                string pieceNo = "";
+                string lengthText = "";
 
                 DataSet ds = new DataSet();
-                int g = 0;
-                int h = 10;
-                int i = 2;
-                int j = 0;
-                int l = 25;
-                int m = 10;
+                int row = 0;
+                int headerRows = 10;
+                int column = 2;
+                int block = 0;
+                int blockRows = 25;
+                int topRow = 10;
 
-                decimal w = 0;
+                decimal length = 0;
 
                 int codeIndex = 0;
 
-                // g is the last written row, m the row just above the first data row of the
-                // current block, j the block index. With j = 0 and l = 25, m = 10, so data rows
-                // run 11 to 20; block 1 runs 36 to 45.
-                g = h;
-                m = j * l + h;
+                // row is the last written row, topRow the row just above the first data row of the
+                // current block, block the block index. With block = 0 and blockRows = 25,
+                // topRow = 10, so data rows run 11 to 20; block 1 runs 36 to 45.
+                row = headerRows;
+                topRow = block * blockRows + headerRows;
                 string query = "";
 
                 bool isNewPage = false;
@@ -110,30 +110,31 @@ namespace WPFExcelReport
 
                         foreach (DataRow dr in ds.Tables[0].Rows)
                         {
-                            string temp = "";
-                            temp += dr["WBBART"].ToString().Trim();
-                            temp += "-" + dr["WBBFARBE"].ToString().Trim();
-                            temp += "-" + dr["WBBVAR"].ToString().Trim();
+                            string article = "";
+                            article += dr["WBBART"].ToString().Trim();
+                            article += "-" + dr["WBBFARBE"].ToString().Trim();
+                            article += "-" + dr["WBBVAR"].ToString().Trim();
 
-                            int newLindex = i;
-                            // Only true for the very first row written, before g is moved past h;
-                            // it places the block header and the first group heading at column 5.
-                            if (g == h)
+                            int headColumn = column;
+                            // Only true for the very first row written, before row is moved past
+                            // headerRows; it places the block header and the first group heading
+                            // at column 5.
+                            if (row == headerRows)
                             {
-                                newLindex = 5;
-                                if (g == h)
+                                headColumn = 5;
+                                if (row == headerRows)
                                 {
-                                    newLindex = 5;
-                                    exAgent.SetCellValue(m - 5, 5, Customer, false);
-                                    exAgent.SetCellValue(m - 5, 19, DateCurrent, false);
-                                    exAgent.SetCellValue(m - 4, 5, Address, false);
-                                    exAgent.SetCellValue(m - 7, 22, VKAUFNum, false);
-                                    exAgent.SetCellValue(m - 6, 22, WBBALIEFSCH, false);
+                                    headColumn = 5;
+                                    exAgent.SetCellValue(topRow - 5, 5, Customer, false);
+                                    exAgent.SetCellValue(topRow - 5, 19, DateCurrent, false);
+                                    exAgent.SetCellValue(topRow - 4, 5, Address, false);
+                                    exAgent.SetCellValue(topRow - 7, 22, VKAUFNum, false);
+                                    exAgent.SetCellValue(topRow - 6, 22, WBBALIEFSCH, false);
                                 }
 
-                                exAgent.SetCellValue(m - 3, newLindex, temp, false);
-                                exAgent.SetCellValue(m - 1, newLindex, color, false);
-                                exAgent.SetCellValue(m - 2, newLindex, batchNo, false);
+                                exAgent.SetCellValue(topRow - 3, headColumn, article, false);
+                                exAgent.SetCellValue(topRow - 1, headColumn, color, false);
+                                exAgent.SetCellValue(topRow - 2, headColumn, batchNo, false);
                             }
 
                             // A new pair that starts while the third or fourth group is in use
@@ -143,19 +144,19 @@ namespace WPFExcelReport
                             {
                                 isNewPage = false;
                                 codeIndex = 0;
-                                j = j + 1;
-                                g = j * l + h;
-                                i = 2;
-                                newLindex = 5;
-                                m = j * l + h;
-                                exAgent.SetCellValue(m - 5, 5, Customer, false);
-                                exAgent.SetCellValue(m - 5, 19, DateCurrent, false);
-                                exAgent.SetCellValue(m - 4, 5, Address, false);
-                                exAgent.SetCellValue(m - 7, 22, VKAUFNum, false);
-                                exAgent.SetCellValue(m - 6, 22, WBBALIEFSCH, false);
-                                exAgent.SetCellValue(m - 3, newLindex, temp, false);
-                                exAgent.SetCellValue(m - 1, newLindex, color, false);
-                                exAgent.SetCellValue(m - 2, newLindex, batchNo, false);
+                                block = block + 1;
+                                row = block * blockRows + headerRows;
+                                column = 2;
+                                headColumn = 5;
+                                topRow = block * blockRows + headerRows;
+                                exAgent.SetCellValue(topRow - 5, 5, Customer, false);
+                                exAgent.SetCellValue(topRow - 5, 19, DateCurrent, false);
+                                exAgent.SetCellValue(topRow - 4, 5, Address, false);
+                                exAgent.SetCellValue(topRow - 7, 22, VKAUFNum, false);
+                                exAgent.SetCellValue(topRow - 6, 22, WBBALIEFSCH, false);
+                                exAgent.SetCellValue(topRow - 3, headColumn, article, false);
+                                exAgent.SetCellValue(topRow - 1, headColumn, color, false);
+                                exAgent.SetCellValue(topRow - 2, headColumn, batchNo, false);
                             }
                             // A new pair in the first or second group moves to group 2 at column
                             // 12, in the same block and on the same rows.
@@ -163,65 +164,66 @@ namespace WPFExcelReport
                             {
                                 isNewPage = false;
                                 codeIndex = 2;
-                                g = j * l + h;
-                                i = 12;
-                                newLindex = 12;
+                                row = block * blockRows + headerRows;
+                                column = 12;
+                                headColumn = 12;
 
-                                m = j * l + h;
-                                exAgent.SetCellValue(m - 3, newLindex, temp, false);
-                                exAgent.SetCellValue(m - 1, newLindex, color, false);
-                                exAgent.SetCellValue(m - 2, newLindex, batchNo, false);
+                                topRow = block * blockRows + headerRows;
+                                exAgent.SetCellValue(topRow - 3, headColumn, article, false);
+                                exAgent.SetCellValue(topRow - 1, headColumn, color, false);
+                                exAgent.SetCellValue(topRow - 2, headColumn, batchNo, false);
                             }
 
 
-                            d = dr["WBBSTKNR"].ToString().Trim();
-                            e = dr["WBBSSTKLG"].ToString().Trim();
+                            pieceNo = dr["WBBSTKNR"].ToString().Trim();
+                            lengthText = dr["WBBSSTKLG"].ToString().Trim();
                             // WBBSSTKLG is already rounded to one decimal by the query;
                             // Convert.ToDecimal throws on an empty or non-numeric value, and the
                             // outer catch then stops the whole sheet before it is saved.
-                            w =  System.Math.Round(System.Convert.ToDecimal(e), 1);
+                            length =  System.Math.Round(System.Convert.ToDecimal(lengthText), 1);
 
-                            g++;
+                            row++;
                             //判断一页是否足够，大于10行，则另起一页
-                            if (g - m == 11)
+                            if (row - topRow == 11)
                             {
-                                g = m + 1;
-                                i = i + 5;
+                                row = topRow + 1;
+                                column = column + 5;
                                 codeIndex = codeIndex + 1;
                                 // After the fourth group (columns 2, 7, 12, 17) the block is full;
                                 // the next block starts 25 rows lower and repeats the header.
                                 if (codeIndex == 4)
                                 {
                                     codeIndex = 0;
-                                    j = j + 1;
-                                    g = j * l + h + 1;
-                                    i = 2;
-                                    newLindex = 5;
-                                    m = j * l + h;
+                                    block = block + 1;
+                                    row = block * blockRows + headerRows + 1;
+                                    column = 2;
+                                    headColumn = 5;
+                                    topRow = block * blockRows + headerRows;
 
-                                    exAgent.SetCellValue(m - 5, 5, Customer, false);
-                                    exAgent.SetCellValue(m - 5, 19, DateCurrent, false);
-                                    exAgent.SetCellValue(m - 4, 5, Address, false);
-                                    exAgent.SetCellValue(m - 7, 22, VKAUFNum, false);
-                                    exAgent.SetCellValue(m - 6, 22, WBBALIEFSCH, false);
-                                    exAgent.SetCellValue(m - 3, newLindex, temp, false);
-                                    exAgent.SetCellValue(m - 1, newLindex, color, false);
-                                    exAgent.SetCellValue(m - 2, newLindex, batchNo, false);
+                                    exAgent.SetCellValue(topRow - 5, 5, Customer, false);
+                                    exAgent.SetCellValue(topRow - 5, 19, DateCurrent, false);
+                                    exAgent.SetCellValue(topRow - 4, 5, Address, false);
+                                    exAgent.SetCellValue(topRow - 7, 22, VKAUFNum, false);
+                                    exAgent.SetCellValue(topRow - 6, 22, WBBALIEFSCH, false);
+                                    exAgent.SetCellValue(topRow - 3, headColumn, article, false);
+                                    exAgent.SetCellValue(topRow - 1, headColumn, color, false);
+                                    exAgent.SetCellValue(topRow - 2, headColumn, batchNo, false);
                                 }
                             }
                             //插入表身数据
-                            exAgent.SetCellValue(g, i, d, false);
+                            exAgent.SetCellValue(row, column, pieceNo, false);
                             // The length goes three columns right of the piece number in the same
                             // group.
-                            exAgent.SetCellValue(g, i + 3, w, false);
+                            exAgent.SetCellValue(row, column + 3, length, false);
                         }
 
                         isNewPage = true;
                     }
                 }
 
-                // j is the last block index used, so every row past the filled blocks is hidden.
-                HideNullRows(j);
+                // block is the last block index used, so every row past the filled blocks is
+                // hidden.
+                HideNullRows(block);
             }
             catch(Exception ex)
             {
