@@ -122,16 +122,11 @@ namespace WPFExcelReport
                             if (row == headerRows)
                             {
                                 headColumn = 5;
-                                if (row == headerRows)
-                                {
-                                    headColumn = 5;
-                                    exAgent.SetCellValue(topRow - 5, 5, Customer, false);
-                                    exAgent.SetCellValue(topRow - 5, 19, DateCurrent, false);
-                                    exAgent.SetCellValue(topRow - 4, 5, Address, false);
-                                    exAgent.SetCellValue(topRow - 7, 22, VKAUFNum, false);
-                                    exAgent.SetCellValue(topRow - 6, 22, WBBALIEFSCH, false);
-                                }
-
+                                exAgent.SetCellValue(topRow - 5, 5, Customer, false);
+                                exAgent.SetCellValue(topRow - 5, 19, DateCurrent, false);
+                                exAgent.SetCellValue(topRow - 4, 5, Address, false);
+                                exAgent.SetCellValue(topRow - 7, 22, VKAUFNum, false);
+                                exAgent.SetCellValue(topRow - 6, 22, WBBALIEFSCH, false);
                                 exAgent.SetCellValue(topRow - 3, headColumn, article, false);
                                 exAgent.SetCellValue(topRow - 1, headColumn, color, false);
                                 exAgent.SetCellValue(topRow - 2, headColumn, batchNo, false);
