@@ -253,8 +253,6 @@ namespace WPFExcelReport
         /// </summary>
         public void GetQUAVALORReport(string fileType)
         {
-            var query = from dwWBBST in this.dsSource.Tables["WBBST"].AsEnumerable() select dwWBBST;
-
             string h = "";
             string level = "VV06"; //判断是VV06还是VV05级别
 
@@ -265,9 +263,6 @@ namespace WPFExcelReport
             switch (fileName)
             {
                 case "EXCEL":
-                    fileName = @"C:\intex.w\Report\" + strExcelFile;
-                    // Replaces the full path set just above, so the template name is passed as is
-                    // to exAgent.Open.
                     fileName = strExcelFile;
                     exAgent.Open(fileName);
                     exAgent.Company = strCompany;
