@@ -253,7 +253,7 @@ namespace WPFExcelReport
         /// </summary>
         public void GetQUAVALORReport(string fileType)
         {
-            string h = "";
+            string sheetName = "";
             string level = "VV06"; //判断是VV06还是VV05级别
 
             string fileName;
@@ -271,8 +271,8 @@ namespace WPFExcelReport
                     // Output file is named after order fields WBBAUFKRS and WBBAUFLFD only, so
                     // lines that share both write to the same file.
                     sheetFile = @"C:\intex.w\Report\发货单\" + WBBAUFKRS + WBBAUFLFD + ".xls";
-                    h = WBBALIEFSCH.Trim();
-                    exAgent.CreateNewSheet(sheetFile, level, h, "", "");
+                    sheetName = WBBALIEFSCH.Trim();
+                    exAgent.CreateNewSheet(sheetFile, level, sheetName, "", "");
                     this.FillInWBBST(dsSource.Tables["WBBST"]);
 
                     break;
